@@ -1,0 +1,85 @@
+using ezCapture.DataContext;
+using ezCapture.Enums;
+using ezCapture.Service.Image;
+using ezCapture.View;
+using ezCapture.ViewModel;
+
+namespace ezCapture.Service.Capture
+{
+    /// <summary>
+    /// Captures a region of a given size and position in one shot, with no stitching.
+    /// </summary>
+    public class SizeSpecifiedCaptureStrategy : ICaptureStrategy
+    {
+        public EnumCaptureType CaptureType => EnumCaptureType.SizeSpecified;
+
+        public void Execute(TriggerSourceEnum source, Action<CaptureResultContext>? onComplete)
+        {
+            CaptureSizeSpecifiedWindow CaptureSizeSpecifiedWindow = new CaptureSizeSpecifiedWindow();
+
+            if (CaptureSizeSpecifiedWindow.DataContext is not CaptureSizeSpecifiedViewModel viewModel)
+            {
+                return;
+            }
+
+            viewModel.SetWindow(CaptureSizeSpecifiedWindow);
+
+            CaptureResultContext captureData = new CaptureResultContext()
+            {
+                CaptureResultType = EnumCaptureResultType.None,
+                CaptureType = EnumCaptureType.SizeSpecified
+            };
+
+
+            CaptureSizeSpecifiedWindow.Closed += (sender, e) => { };
+            viewModel.CaptureProperty.CaptureType = CaptureType;
+
+            // Main windows are shown again only on cancel; on success the completion callback is
+            // given the result.
+            viewModel.CancelCapture += (sender, e) => 
+            {
+                App.Instance.AppWindowsShow();
+                CaptureSizeSpecifiedWindow.Close();
+            };
+
+            viewModel.ExecuteCapture += (sender, e) =>
+            {
+                try
+                {
+                    CaptureSizeSpecifiedWindow.Hide();
+
+                    captureData.CaptureDtm = System.DateTime.Now;
+                    captureData.Name = captureData.CaptureDtm.ToString("yyyy_MMdd_HHmmss");
+                    captureData.Width = viewModel.CaptureProperty.CaptureWidth;
+                    captureData.Height = viewModel.CaptureProperty.CaptureHeight;
+                    captureData.Left = viewModel.CaptureProperty.CaptureLeft;
+                    captureData.Top = viewModel.CaptureProperty.CaptureTop;
+                    captureData.TriggerSource = source;
+
+                    // A null bitmap source is reported as Error instead of an exception.
+                    captureData.CaptureSource = ScreenCaptureHelper.CaptureToBitmapSource(captureData.Width, captureData.Height, captureData.Left, captureData.Top);
+                    captureData.CaptureResultType = captureData.CaptureSource == null ? EnumCaptureResultType.Error : EnumCaptureResultType.Success;
+
+                    CaptureSizeSpecifiedWindow.Close();
+                    
+                    onComplete?.Invoke(captureData);
+                }
+                catch
+                {
+                    captureData.CaptureResultType = EnumCaptureResultType.Error;
+                    CaptureSizeSpecifiedWindow?.Close();
+                    onComplete?.Invoke(captureData);
+                }
+            };
+
+            bool? result = CaptureSizeSpecifiedWindow.ShowDialog();
+
+            // Only a dialog that closed without a true result is marked Canceled; an executed
+            // capture keeps the result it already reported.
+            if (result != true)
+            {
+                captureData.CaptureResultType = EnumCaptureResultType.Canceled;
+            }
+        }
+    }
+}
