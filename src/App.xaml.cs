@@ -5,7 +5,7 @@ using ezCapture.Service;
 using ezCapture.Service.KeyHook;
 using ezCapture.View;
 using ezCapture.ViewModel;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using Microsoft.Win32;
 using Fenravik.Core.Enums;
 using Fenravik.Core.Foundation.Views;

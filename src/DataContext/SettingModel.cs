@@ -296,7 +296,7 @@ namespace ezCapture.DataContext
 
         #region 일반 > 녹화설정 관련
         [ObservableProperty]
-        private EnumRecordingFormat recordingFormat = EnumRecordingFormat.Mp4;
+        private EnumRecordingFormat recordingFormat = EnumRecordingFormat.MP4;
 
         [ObservableProperty]
         private EnumMp4Quality qualityMp4 = EnumMp4Quality.Medium;

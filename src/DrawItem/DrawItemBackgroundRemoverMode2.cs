@@ -1,6 +1,5 @@
 using ezCapture.DataContext;
 using ezCapture.ViewModel;
-using OpenCvSharp;
 using Point = System.Windows.Point;
 
 using System;

@@ -1,7 +1,5 @@
 using ezCapture.DataContext;
-using ezCapture.Service.Share;
 using ezCapture.ViewModel;
-using static ezCapture.DataContext.CommonFunction;
 
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using ezCapture.DataContext;
-using ezCapture.Service.Share;
 using ezCapture.ViewModel;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,4 @@
 using ezCapture.DataContext;
-using ezCapture.SettingsManager;
-using ezCapture.Themes.Extentions;
 using ezCapture.ViewModel;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using ezCapture.DataContext;
-using ezCapture.SettingsManager;
 using ezCapture.ViewModel;
 using System;
 using System.Linq;

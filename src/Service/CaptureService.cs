@@ -5,7 +5,6 @@ using ezCapture.Common;
 using System.Windows;
 using System.Windows.Documents;
 using ezCapture.Enums;
-using Fenravik.Core.Extensions;
 using ezCapture.Service.Capture;
 using ezCapture.Service.Image;
 using ezCapture.Service.Output;

@@ -4,8 +4,6 @@ using ezCapture.Service;
 using ezCapture.DataContext;
 using ezCapture.ViewModel;
 using ezCapture.View.CustomControl;
-using Fenravik.Core.Wpf.Extensions;
-using Fenravik.Core.Wpf.Interfaces;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.ObjectModel;

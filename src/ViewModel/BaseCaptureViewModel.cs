@@ -1,10 +1,8 @@
 using ezCapture.Common;
 using ezCapture.DataContext;
 using ezCapture.Enums;
-using ezCapture.Properties;
 using ezCapture.Service;
 using Fenravik.Core.Wpf.Services;
-using Fenravik.Foundation.Enums;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;

@@ -2,7 +2,6 @@ using ezCapture.Enums;
 using ezCapture.Service;
 using ezCapture.Service.KeyHook;
 using Microsoft.Xaml.Behaviors;
-using Fenravik.Core.Util;
 using System;
 using System.Diagnostics;
 using System.Drawing;
@@ -17,7 +16,6 @@ using Keyboard = System.Windows.Input.Keyboard;
 using MouseEventArgs = System.Windows.Input.MouseEventArgs;
 using Point = System.Windows.Point;
 using Rectangle = System.Drawing.Rectangle;
-using ezCapture.Event;
 using System.Windows.Media;
 using System.Windows.Input.Manipulations;
 

@@ -1,7 +1,6 @@
 using ezCapture.Common;
 using ezCapture.Service;
 using ezCapture.View;
-using ezCapture.ViewModel.Base;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

@@ -7,7 +7,6 @@ using ezCapture.Service;
 using ezCapture.View.CustomControl;
 using Fenravik.Core.Enums;
 using Fenravik.Core.Wpf.Services;
-using Fenravik.Foundation.Enums;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -2,16 +2,12 @@ using ezCapture.DataContext;
 using ezCapture.Enums;
 using ezCapture.Enums.Extensions;
 using ezCapture.Pages.Setting;
-using ezCapture.Properties;
 using ezCapture.Service;
 using ezCapture.View.CustomControl;
-using Fenravik.Core.Enums.Extensions;
 using Fenravik.Core.Foundation;
-using Fenravik.Core.Foundation.Helpers;
 using Fenravik.Core.Foundation.UIComponents;
 using Fenravik.Core.Foundation.ViewModels;
 using Fenravik.Core.Wpf.Services;
-using Fenravik.Foundation.ViewModels;
 using System.Windows;
 
 namespace ezCapture.ViewModel

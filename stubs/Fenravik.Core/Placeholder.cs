@@ -1,0 +1,1 @@
+namespace Fenravik.Core.Enums { public enum TriggerSourceEnum { Tray, Hotkey, Manual } }
