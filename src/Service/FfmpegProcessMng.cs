@@ -182,6 +182,10 @@ namespace ezCapture.Service
                             standardOutput: stdoutBuilder.ToString(),
                             standardError: stderrBuilder.ToString());
                     }
+
+                    // A true WaitForExit(timeout) can return before the asynchronous readers have
+                    // delivered the last lines; the wait with no timeout lets them finish.
+                    process.WaitForExit();
                 }
                 else
                 {
@@ -382,6 +386,10 @@ namespace ezCapture.Service
 
                 // Exited 이벤트 또는 예외 발생까지 대기
                 await _processExitTcs.Task;
+
+                // Exited can fire before the asynchronous readers have delivered the last lines;
+                // this wait returns once both redirected streams are complete.
+                await process.WaitForExitAsync();
 
                 int? exitCode = null;
                 try

@@ -39,7 +39,7 @@ namespace ezCapture.Service.Video
              {
                  return pm.RunSync(fileName, arg, 10000);
              });
-            if (d.Status == ProcessStartResult.FileNotFound || d.Status == ProcessStartResult.StartFailed || d.Status == ProcessStartResult.ProcessFailed)
+            if (d.Status == ProcessStartResult.FileNotFound || d.Status == ProcessStartResult.StartFailed)
             {
                 return null;
             }
