@@ -1,1 +1,0 @@
-namespace Fenravik.Core.Enums { public enum TriggerSourceEnum { Tray, Hotkey, Manual } }
