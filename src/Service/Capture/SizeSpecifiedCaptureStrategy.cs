@@ -74,9 +74,9 @@ namespace ezCapture.Service.Capture
 
             bool? result = CaptureSizeSpecifiedWindow.ShowDialog();
 
-            // Only a dialog that closed without a true result is marked Canceled; an executed
-            // capture keeps the result it already reported.
-            if (result != true)
+            // A dialog closed without a capture is marked Canceled; a result already reported by
+            // ExecuteCapture is not overwritten.
+            if (result != true && captureData.CaptureResultType == EnumCaptureResultType.None)
             {
                 captureData.CaptureResultType = EnumCaptureResultType.Canceled;
             }
