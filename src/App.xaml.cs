@@ -141,6 +141,7 @@ namespace ezCapture
             InitListenMessage();
             SystemEvents.PowerModeChanged += OnPowerModeChanged;
             var taskbarIcon = (TaskbarIcon)base.FindResource("AppTaskbarIcon");
+            taskbarIcon.ForceCreate(false); // an icon declared in resources appears only once created; false keeps Efficiency Mode off
         }
 
         private void OnPowerModeChanged(object sender, PowerModeChangedEventArgs e)
