@@ -45,6 +45,7 @@ namespace ezCapture.ViewModel
             // 설정 적용
             SettingMng.Instance.ApplySetting(setting);
 
+            Common.UtilMng.Instance.SetCulture(setting.Language);
             ((App)Application.Current).AppRefreashWindowMenu();
 
             base.Save();
