@@ -128,8 +128,8 @@ namespace ezCapture.DrawItem
                     // so dragging up or left works too.
                     var x1 = this.canvasPoints.Select(p => p.X).Min();
                     var y1 = this.canvasPoints.Select(p => p.Y).Min();
-                    Canvas.SetTop(this.shape, y1 - tempMargin);
-                    Canvas.SetLeft(this.shape, x1 - tempMargin);
+                    Canvas.SetTop(this.shape, y1);
+                    Canvas.SetLeft(this.shape, x1);
                     // DrawEnd gives the container this same Z-index.
                     Panel.SetZIndex(this.shape, 30);
                 }

@@ -42,7 +42,6 @@ namespace ezCapture.DrawItem
                 ViewportUnits = BrushMappingMode.Absolute,
                 Viewport = new Rect(0, 0, vm.ImageWidth, vm.ImageHeight),
             };
-            RenderOptions.SetBitmapScalingMode(brush, BitmapScalingMode.NearestNeighbor);
 
             // The points stay in canvas coordinates, in drawing and after DrawEnd, so the brush's
             // absolute viewport keeps each block over the pixels it was made from.
@@ -56,6 +55,9 @@ namespace ezCapture.DrawItem
                 Points = new PointCollection { point },
                 Tag = this,
             };
+            // Set on the element, not the brush: WPF takes the scaling mode of the visual that
+            // paints the brush, so the blocks keep hard edges instead of being smoothed.
+            RenderOptions.SetBitmapScalingMode(shape, BitmapScalingMode.NearestNeighbor);
             HitShape = shape;
 
             canvas.Children.Add(shape);
