@@ -49,7 +49,7 @@ namespace ezCapture.DataContext
         #endregion
 
         /// <summary>
-        /// 돋보기가 따라가는 커서 위치 (화면 픽셀)
+        /// 커서 위치 (캡처 창 좌표, DIP). 드래그 안내 문구가 따라간다
         /// </summary>
         [ObservableProperty]
         private System.Drawing.Point mouseEffectPoint;

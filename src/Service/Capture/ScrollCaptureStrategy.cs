@@ -255,7 +255,8 @@ namespace ezCapture.Service.Capture
 
             bool? result = captureScrollWindow.ShowDialog();
 
-            if (result != true)
+            // A result already reported by ExecuteCapture is not overwritten with Canceled.
+            if (result != true && captureData.CaptureResultType == EnumCaptureResultType.None)
             {
                 captureData.CaptureResultType = EnumCaptureResultType.Canceled;
 
