@@ -325,7 +325,10 @@ namespace ezCapture.ViewModel
 
         private void GetWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            IsRecording = false;
+            // Stops without the setter's Close(): its CancelCapture would Close() this closing window, which throws.
+            isRecording = false;
+            OnPropertyChanged(nameof(IsRecording));
+            cancelToken?.Cancel();
         }
 
         /// <summary>
