@@ -46,17 +46,5 @@ namespace ezCapture.View
         }
 
         #endregion
-
-        /// <summary>
-        /// Shift+휠은 가로 스크롤. 휠만 쓰면 ScrollViewer 가 세로로 스크롤합니다.
-        /// </summary>
-        private void Scroll_PreviewMouseWheel(object sender, MouseWheelEventArgs e)
-        {
-            if (Keyboard.Modifiers.HasFlag(ModifierKeys.Shift))
-            {
-                scroll.ScrollToHorizontalOffset(scroll.HorizontalOffset - e.Delta);
-                e.Handled = true;
-            }
-        }
     }
 }

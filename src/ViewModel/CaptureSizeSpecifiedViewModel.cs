@@ -38,7 +38,13 @@ namespace ezCapture.ViewModel
             else if (e.KeyCode == Win.Keys.Enter)
             {
                 e.Handled = true;
-                KH.HookHost.InvokeOnUi(() => Capture());
+                // The boxes write back on lost focus, so the focused box's typed value is written
+                // back before the capture.
+                KH.HookHost.InvokeOnUi(() =>
+                {
+                    (Keyboard.FocusedElement as System.Windows.Controls.TextBox)?.GetBindingExpression(System.Windows.Controls.TextBox.TextProperty)?.UpdateSource();
+                    Capture();
+                });
             }
         }
 

@@ -30,6 +30,9 @@ namespace ezCapture.Service.Capture
 
             try
             {
+                // The main window was hidden in this same call; the desktop is given time to redraw
+                // without it before the grab.
+                Thread.Sleep(100);
                 captureData.CaptureSource = ScreenCaptureHelper.CaptureToBitmapSource(captureData.Width, captureData.Height, captureData.Left, captureData.Top);
                 captureData.CaptureResultType = captureData.CaptureSource == null ? EnumCaptureResultType.Error : EnumCaptureResultType.Success;
             }

@@ -78,6 +78,8 @@ namespace ezCapture.Service.Capture
                 try
                 {
                     captureWindow.Hide();
+                    // The desktop is given time to redraw without the overlay before the grab.
+                    Thread.Sleep(100);
 
                     captureData.CaptureDtm = System.DateTime.Now;
                     captureData.Name = captureData.CaptureDtm.ToString("yyyy_MMdd_HHmmss");

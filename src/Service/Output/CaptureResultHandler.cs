@@ -78,8 +78,10 @@ namespace ezCapture.Service.Output
                 }
                 if (setting.IsClipboard)
                 {
-                    // Circle and round captures have transparent corners, which only PNG data keeps.
-                    _clipboardService.CopyClipboardImage(img, capture.CaptureType is EnumCaptureType.Drag_Circle or EnumCaptureType.Drag_Round);
+                    // Circle and round captures, and any capture with a rounded border, have
+                    // transparent corners, which only PNG data keeps; as in the list's Copy, PNG
+                    // data is always added.
+                    _clipboardService.CopyClipboardImage(img, true);
                 }
             }
 
@@ -107,8 +109,8 @@ namespace ezCapture.Service.Output
 
             if (capture.CaptureType == EnumCaptureType.Video)
             {
-                // Name, not SavedFilePath: the recorder points Name at the .mkv when the
-                // conversion fails and the .mp4 is deleted.
+                // The recorder points Name at the .mkv when the conversion fails and the .mp4 is
+                // deleted.
                 try
                 {
                     Process.Start(new ProcessStartInfo(capture.Name) { UseShellExecute = true });

@@ -12,7 +12,7 @@ namespace ezCapture.Service.Output
         /// <summary>
         /// The bitmap format drops transparency, so with isPng the image is also put on the
         /// clipboard as "PNG" data, which keeps the transparent corners of circle and round
-        /// captures for programs that read it.
+        /// captures and of rounded borders for programs that read it.
         /// </summary>
         public void CopyClipboardImage(BitmapSource img, bool isPng)
         {

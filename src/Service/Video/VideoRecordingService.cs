@@ -166,11 +166,11 @@ namespace ezCapture.Service.Video
                 string padFilter = "";
                 if (isPad)
                 {
-                    padFilter = $",pad={VideoOption.Width}:{VideoOption.Height}:{padLeft}:{padTop}:black";
+                    padFilter = $"pad={VideoOption.Width}:{VideoOption.Height}:{padLeft}:{padTop}:black,";
                 }
-                // For GIF the pad comes after scaling to Width, so it only applies cleanly when
-                // the scale leaves the height at Height.
-                result.FfmpegArgVideo += $"-vf \"fps={fps},scale={VideoOption.Width}:-1:flags=lanczos{padFilter}\" ";
+                // The clipped capture is padded back to Width x Height first, so the scale to
+                // Width keeps the height at Height.
+                result.FfmpegArgVideo += $"-vf \"{padFilter}fps={fps},scale={VideoOption.Width}:-1:flags=lanczos\" ";
             }
 
             result.FfmpegArgVideo += $"-y ";
@@ -559,6 +559,7 @@ namespace ezCapture.Service.Video
             if (result.CaptureResult != null)
             {
                 result.CaptureResult.Name = mkvPath;
+                result.CaptureResult.SavedFilePath = mkvPath;
                 result.CaptureResult.CaptureResultType = Enums.EnumCaptureResultType.Success;
             }
         }

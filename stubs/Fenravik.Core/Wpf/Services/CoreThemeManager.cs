@@ -1,6 +1,7 @@
 // Stand-in for the maker's framework service Fenravik.Core.Wpf.Services.CoreThemeManager.
 // Plain stand-in: the maker's theme dictionaries are not part of this program, which only calls
-// ChangeTheme(Light) at start-up; its own styles live in App.xaml, so there is nothing to load.
+// ChangeTheme(Light) at start-up; its own styles live in Themes/Generic.xaml and in its windows'
+// resources (the capture overlays share View/CaptureOverlayStyles.xaml), so there is nothing to load.
 using Fenravik.Core.Wpf.Enums;
 
 namespace Fenravik.Core.Wpf.Services;
