@@ -219,7 +219,7 @@ namespace ezCapture
                                 // using scope ends.
                                 string aReceivedMessage = await reader.ReadLineAsync();
                                 // "ShowMain" matches case-insensitively, "Close" only exactly.
-                                if (aReceivedMessage.Equals("ShowMain", StringComparison.OrdinalIgnoreCase))
+                                if (string.Equals(aReceivedMessage, "ShowMain", StringComparison.OrdinalIgnoreCase))
                                 {
                                     // Window calls are marshalled to the UI thread; Invoke blocks
                                     // the loop until they finish.
@@ -228,7 +228,7 @@ namespace ezCapture
                                         this.OpenMainWindow(false);
                                     });
                                 }
-                                else if (aReceivedMessage.Equals("Close"))
+                                else if (string.Equals(aReceivedMessage, "Close"))
                                 {
                                     this.Dispatcher.Invoke(() =>
                                     {
@@ -244,11 +244,17 @@ namespace ezCapture
                             }
                             catch (Exception ex)
                             {
+                                // A pipe that cannot be created, e.g. one another user's instance
+                                // holds, is retried after a pause instead of in a busy loop.
+                                LogService.Instance.WriteLog(ex.ToString());
+                                await Task.Delay(1000);
                             }
                         }
                     }
                     catch (Exception ex)
                     {
+                        LogService.Instance.WriteLog(ex.ToString());
+                        await Task.Delay(1000);
                     }
                 }
             });

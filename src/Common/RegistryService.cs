@@ -84,8 +84,9 @@ namespace ezCapture.Common
                 // Writes under HKEY_USERS for the console user's SID; if the SID is null or the
                 // key cannot be opened, the exception is swallowed and the second write still
                 // runs.
-                RegistryKey rootKey = Registry.Users.OpenSubKey(GetSid(), true);
-                rootKey.CreateSubKey(path).SetValue(key, value);
+                using RegistryKey rootKey = Registry.Users.OpenSubKey(GetSid(), true);
+                using RegistryKey chkKey = rootKey.CreateSubKey(path);
+                chkKey.SetValue(key, value);
                 Registry.Users.Close();
 
             } catch
@@ -96,7 +97,7 @@ namespace ezCapture.Common
             try
             {
                 RegistryKey rootKey = Registry.CurrentUser;
-                RegistryKey chkKey = rootKey.CreateSubKey(path);
+                using RegistryKey chkKey = rootKey.CreateSubKey(path);
                 chkKey.SetValue(key, value);
 
                 rootKey.Close();
@@ -109,11 +110,10 @@ namespace ezCapture.Common
             try
             {
 
-                RegistryKey rootKey = Registry.Users.OpenSubKey(GetSid(), true);
-                RegistryKey chkKey = rootKey.OpenSubKey(path, true);
+                using RegistryKey rootKey = Registry.Users.OpenSubKey(GetSid(), true);
+                using RegistryKey chkKey = rootKey.OpenSubKey(path, true);
 
-                // Checking first avoids an exception from deleting a value that does not exist;
-                // only the console user's hive is touched, not the current user's.
+                // Checking first avoids an exception from deleting a value that does not exist.
                 if (chkKey.GetValue(key) != null)
                 {
                     chkKey.DeleteValue(key);
@@ -123,6 +123,16 @@ namespace ezCapture.Common
             { }
 
             Registry.Users.Close();
+
+            // The current user's hive is cleared too, since CreateRegistry writes both and
+            // ReadRegistry falls back to it.
+            try
+            {
+                using RegistryKey chkKey = Registry.CurrentUser.OpenSubKey(path, true);
+                chkKey.DeleteValue(key, false);
+            }
+            catch (Exception)
+            { }
         }
 
         public string ReadRegistry(string path, string key)
@@ -131,8 +141,9 @@ namespace ezCapture.Common
 
             try
             {
-                RegistryKey rootKey = Registry.Users.OpenSubKey(GetSid(), true);
-                val = rootKey.OpenSubKey(path, true).GetValue(key)?.ToString();
+                using RegistryKey rootKey = Registry.Users.OpenSubKey(GetSid(), true);
+                using RegistryKey chkKey = rootKey.OpenSubKey(path, true);
+                val = chkKey.GetValue(key)?.ToString();
             } catch
             {
 
@@ -151,7 +162,8 @@ namespace ezCapture.Common
             {
                 RegistryKey rootKey = Registry.CurrentUser;
 
-                val = rootKey.OpenSubKey(path, true).GetValue(key)?.ToString();
+                using RegistryKey chkKey = rootKey.OpenSubKey(path, true);
+                val = chkKey.GetValue(key)?.ToString();
             } catch
             {
 
@@ -180,10 +192,15 @@ namespace ezCapture.Common
                 string username = Marshal.PtrToStringAnsi(buffer);
                 WTSFreeMemory(buffer);
 
-                // Pairs the console user's name with this process's domain, which assumes both
-                // accounts are in the same domain; Translate throws when the account cannot be
-                // resolved.
-                var account = new NTAccount(Environment.UserDomainName, username);
+                // Pairs the console user's name with the console session's own domain, falling back
+                // to this process's domain; Translate throws when the account cannot be resolved.
+                string domain = Environment.UserDomainName;
+                if (WTSQuerySessionInformation(IntPtr.Zero, consoleSessionId, WTS_INFO_CLASS.WTSDomainName, out IntPtr domainBuffer, out _))
+                {
+                    domain = Marshal.PtrToStringAnsi(domainBuffer);
+                    WTSFreeMemory(domainBuffer);
+                }
+                var account = new NTAccount(domain, username);
                 var sid = account.Translate(typeof(SecurityIdentifier));
                 return sid.ToString();
             }

@@ -56,11 +56,17 @@ namespace ezCapture.DrawItem
                 Stroke = drawingProperty.LineColor,
                 StrokeThickness = drawingProperty.LineThickness,
                 Fill = Brushes.Transparent,
+                // An empty ellipse at the press point, so a click without a drag leaves nothing
+                // visible and no mark at the canvas origin.
+                Width = 0,
+                Height = 0,
 
             };
             this.shape.Tag = this; // for hit test
 
             this.startPoint = point;
+            Canvas.SetLeft(this.shape, point.X);
+            Canvas.SetTop(this.shape, point.Y);
             this.canvasPoints = new List<Point> { point };
             this.layerPoints = new List<Point>();
 

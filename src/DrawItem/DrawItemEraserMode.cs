@@ -84,6 +84,7 @@ namespace ezCapture.DrawItem
             {
                 _adornerLayer.Remove(_eraserAdorner);
                 element.MouseMove -= OnMouseMove;
+                element.MouseLeave -= OnMouseLeave;
                 _eraserAdorner = null;
             }
         }

@@ -81,9 +81,9 @@ namespace ezCapture.DrawItem
 
         public override void Drawing(Point point)
         {
-            // Repeated positions are skipped. Contains scans the whole stroke, so each move costs
-            // time in proportion to the stroke length.
-            if (!canvasPoints.Contains(point))
+            // A move onto the last position is skipped; a stroke that crosses or retraces itself
+            // keeps those points.
+            if (canvasPoints.Last() != point)
             {
                 if(shape != null)
                 {

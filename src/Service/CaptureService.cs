@@ -131,8 +131,9 @@ namespace ezCapture.Service
                     strategy.Execute(source, _resultHandler.HandleResult);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogService.Instance.WriteLog(ex.ToString());
                 // Windows are shown again only on failure. On success, restoring them is left to
                 // the strategy or the result handler.
                 App.Instance.AppWindowsShow();

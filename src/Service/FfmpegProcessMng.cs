@@ -251,6 +251,7 @@ namespace ezCapture.Service
 
             // 2단계: 프로세스 생성 및 시작
             ProcessStartInfo processStartInfo;
+            TaskCompletionSource<bool> exitTcs;
 
             lock (_lock)
             {
@@ -269,11 +270,22 @@ namespace ezCapture.Service
                     }
                 }
 
+                // An unfinished wait belongs to a run that has not yet published its process, so
+                // an overlapping call is refused too.
+                if (_processExitTcs?.Task.IsCompleted == false)
+                {
+                    return new FfmpegProcessResult(ProcessStartResult.AlreadyRunning);
+                }
+
                 // Reset here because a previous stop may have left the flag set if its finally
                 // block has not yet run.
                 _stopping = false;
 
                 _recentErrors.Clear();
+
+                // Continuations run asynchronously, so the code after the await does not run
+                // inline on the thread that raised Exited. Set under the lock with the check above.
+                exitTcs = _processExitTcs = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             }
 
             processStartInfo = new ProcessStartInfo
@@ -295,19 +307,13 @@ namespace ezCapture.Service
                 EnableRaisingEvents = true // Exited 이벤트 활성화
             };
 
-            // Continuations run asynchronously, so the code after the await does not run inline on
-            // the thread that raised Exited.
-            _processExitTcs = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
-
             // Exited 이벤트: 프로세스 종료 시 중단 대기 해제
             process.Exited += (s, e) =>
             {
                 try
                 {
-                    // This reads the field at the time the event fires. A later RunAsync replaces
-                    // the field, so an Exited event from an older process would complete the newer
-                    // wait.
-                    _processExitTcs.TrySetResult(true);
+                    // This run's own wait; a later RunAsync cannot replace it before it completes.
+                    exitTcs.TrySetResult(true);
                 }
                 catch
                 {
@@ -429,10 +435,13 @@ namespace ezCapture.Service
                 // Disposing the registration first stops a late cancellation from calling
                 // StopAsync on a process being torn down.
                 registration?.Dispose();
+                // A process that never started raises no Exited, so the wait is released here.
+                exitTcs.TrySetResult(false);
 
                 lock (_lock)
                 {
-                    _process = null;
+                    // A newer run may already have published its own process.
+                    if (_process == process) _process = null;
                 }
 
                 process.Dispose();

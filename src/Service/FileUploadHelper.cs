@@ -23,8 +23,9 @@ public class FileUploadHelper
         if (presignedUrl == null)
             return string.Empty;
 
-        // A failed PUT is not reported, so the access URL is still returned.
-        await UploadImageToCdnAsync(presignedUrl.Presigned_url, memoryStream);
+        // A failed PUT returns an empty string too, since the access URL would name nothing.
+        if (!await UploadImageToCdnAsync(presignedUrl.Presigned_url, memoryStream))
+            return string.Empty;
 
         // The returned access URL is separate from the one-time upload URL.
         return presignedUrl.Access_url;
@@ -81,7 +82,7 @@ public class FileUploadHelper
         return presignedUrl;
     }
 
-    private static async Task UploadImageToCdnAsync(string storageUrl, MemoryStream memoryStream)
+    private static async Task<bool> UploadImageToCdnAsync(string storageUrl, MemoryStream memoryStream)
     {
         // The upload goes to the presigned URL with a fresh client and none of the API headers.
         using var httpClient = new HttpClient();
@@ -93,7 +94,8 @@ public class FileUploadHelper
         if (!uploadResponse.IsSuccessStatusCode)
         {
             var errorContent = await uploadResponse.Content.ReadAsStringAsync();
-            return;
+            return false;
         }
+        return true;
     }
 }

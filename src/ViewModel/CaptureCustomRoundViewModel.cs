@@ -224,7 +224,8 @@ namespace ezCapture.ViewModel
             if (e.KeyCode == System.Windows.Forms.Keys.Return)
             {
                 e.Handled = true;
-                Service.KeyHook.HookHost.InvokeOnUi(() => Capture());
+                // The magnifier is stopped before Capture, as on mouse-up, so it is not captured.
+                Service.KeyHook.HookHost.InvokeOnUi(() => { _magnifierService?.Dispose(); _magnifierService = null; Capture(); });
                 return;
             }
             if (e.KeyCode == System.Windows.Forms.Keys.ShiftKey

@@ -69,10 +69,10 @@ namespace ezCapture.ViewModel
                 switch (CaptureProperty.CaptureType)
                 {
                     case EnumCaptureType.Window:
-                        // The handle is replaced by its ancestor before the client rectangle is
-                        // read, so the whole top window's client area is used rather than a child
-                        // control.
-                        hWnd = Win32Api.GetAncestor((int)hWnd, 3);
+                        // The handle is replaced by its root window (GA_ROOT) before the client
+                        // rectangle is read, so the whole top window's client area is used rather
+                        // than a child control, and an owned dialog is not swapped for its owner.
+                        hWnd = Win32Api.GetAncestor((int)hWnd, 2);
                         // The client rectangle starts at 0,0, so its screen origin comes from
                         // ClientToScreen while only its size is used.
                         Win32Api.GetClientRect((int)hWnd, out rect);

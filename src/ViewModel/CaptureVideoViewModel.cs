@@ -811,6 +811,8 @@ namespace ezCapture.ViewModel
             // HookHost에서 구독 해제 — Window 닫힘과 함께 정리.
             _subscription?.Dispose();
             _subscription = null;
+            // A recording that ended in an exception never reached its own unsubscribe.
+            CaptureService.Instance.ReceivedFFmpegLog -= FFmpeg_ReceivedLog;
 
             // 활성 플래그 추적 해제 — Window 닫힌 뒤 영향 없도록.
             if (GetWindow != null)

@@ -50,8 +50,9 @@ namespace ezCapture.Service.Capture
 
             viewModel.SetWindow(captureScrollWindow);
 
-            var cursorStream = System.Windows.Application.GetResourceStream(new Uri("/Resources/Images/scroll-cursor.cur", UriKind.Relative)).Stream;
-            Mouse.OverrideCursor = new Cursor(cursorStream);
+            using var cursorStream = System.Windows.Application.GetResourceStream(new Uri("/Resources/Images/scroll-cursor.cur", UriKind.Relative)).Stream;
+            var scrollCursor = new Cursor(cursorStream);
+            Mouse.OverrideCursor = scrollCursor;
 
             CaptureResultContext captureData = new CaptureResultContext()
             {
@@ -70,6 +71,7 @@ namespace ezCapture.Service.Capture
             {
                 App.Instance.AppWindowsShow();
                 Mouse.OverrideCursor = null;
+                scrollCursor.Dispose();
             };
 
             viewModel.ExecuteCapture += async (sender, e) =>

@@ -230,9 +230,9 @@ namespace ezCapture.Service.Video
             string monitorPath = VideoOption.RecordingFormat == EnumRecordingFormat.MP4 ? mkvPath : result.OutputFullPath;
             var monitorTask = Task.Run(async () =>
             {
-                var drive = new DriveInfo(Path.GetPathRoot(monitorPath));
                 try
                 {
+                    var drive = new DriveInfo(Path.GetPathRoot(monitorPath));
                     while (_videoProcess.IsRunning)
                     {
                         long fileSize = File.Exists(monitorPath) ? new FileInfo(monitorPath).Length : 0;
@@ -250,7 +250,9 @@ namespace ezCapture.Service.Video
                     }
                 }
                 catch (OperationCanceledException) { }
-                catch (Exception) { }
+                // Free space that cannot be read, e.g. on a network share or a drive that is not
+                // ready, leaves the recording running unwatched until the video process ends.
+                catch (Exception) { await processTask; }
             }, cancelToken);
 
             // Returns when the video process ends, the monitor stops it, the token is cancelled,
