@@ -284,8 +284,7 @@ namespace ezCapture.ViewModel
             else if (key == Keys.Enter)
             {
                 e.Handled = true;
-                // The magnifier is stopped before Capture, as on mouse-up, so it is not captured.
-                HookHost.InvokeOnUi(() => { _magnifierService?.Dispose(); _magnifierService = null; Capture(); });
+                HookHost.InvokeOnUi(Capture);
             }
             else if (key == Keys.ShiftKey || key == Keys.LShiftKey || key == Keys.RShiftKey)
             {

@@ -130,8 +130,7 @@ namespace ezCapture.ViewModel
             if (e.KeyCode == System.Windows.Forms.Keys.Return)
             {
                 e.Handled = true;
-                // The magnifier is stopped before Capture, as on mouse-up, so it is not captured.
-                Service.KeyHook.HookHost.InvokeOnUi(() => { _magnifierService?.Dispose(); _magnifierService = null; Capture(); });
+                Service.KeyHook.HookHost.InvokeOnUi(() => Capture());
                 return;
             }
             if (e.KeyCode == System.Windows.Forms.Keys.ShiftKey
