@@ -46,7 +46,7 @@ namespace ezCapture
         #region Fields
         private MainWindow? mainWindow = null;
         private MainViewModel? mainViewModel = null;
-        private CoreSettingWindow? settingWindow2 = null;
+        private CoreSettingWindow? settingWindow = null;
         private Mutex mutex = null;
         private bool isExit = false;
         private bool isFirstOpenMainWindow = true;
@@ -85,7 +85,7 @@ namespace ezCapture
             };
 
             //graceful shutdown, 최대 1초 대기
-            if (e.Args?.Count() > 0 && e.Args.Contains("/restart"))
+            if (e.Args?.Count() > 0 && e.Args.Contains(Global.ProgramRestartArgs))
             {
                 // A restarted process waits one second so the exiting instance can release the
                 // mutex first; otherwise the check below would see it and shut this one down.
@@ -94,9 +94,9 @@ namespace ezCapture
 
             // "/startup" and "-startup" are both accepted; with no arguments all three flags stay
             // false.
-            bool startup = e.Args?.Count() > 0 && (e.Args.Contains("/startup") || e.Args.Contains("-startup"));
-            bool auto = e.Args?.Count() > 0 && e.Args.Contains("/auto");
-            bool include = e.Args?.Count() > 0 && e.Args.Contains("/include");
+            bool startup = e.Args?.Count() > 0 && (e.Args.Contains(Global.ProgramAutoStartArgs) || e.Args.Contains(Global.OldProgramAutoStartArgs));
+            bool auto = e.Args?.Count() > 0 && e.Args.Contains(Global.ProgramAutoUpdatedStartArgs);
+            bool include = e.Args?.Count() > 0 && e.Args.Contains(Global.ProgramUserUpdatedStartArgs);
 
             //Mutex
             mutex = new Mutex(true, "ezCapture_mutex", out bool aIsNew);
@@ -160,9 +160,9 @@ namespace ezCapture
         private void MainWindow_SourceInitialized(object sender, EventArgs e)
         {
             IntPtr handle = new WindowInteropHelper(mainWindow!).Handle;
-            int extendedStyle = Win32Api.GetWindowLong(handle, (int)Win32Api.GWL_EXSTYLE);
+            int extendedStyle = Win32Api.GetWindowLong(handle, Win32Api.GWL_EXSTYLE);
             // The flag is ORed in so existing extended-style bits are kept.
-            Win32Api.SetWindowLong(handle, (int)Win32Api.GWL_EXSTYLE, extendedStyle | 0x20000);
+            Win32Api.SetWindowLong(handle, Win32Api.GWL_EXSTYLE, extendedStyle | 0x20000);
 
             //단축키 충돌이 안되도록 먼저 서비스 초기화
             HotKeyService.Instance.InitHotKeyService(mainWindow!);
@@ -270,7 +270,6 @@ namespace ezCapture
             // them twice.
             if (mainWindow == null)
             {
-                var aCultureInfo = System.Globalization.CultureInfo.CurrentCulture;
                 mainWindow = new MainWindow();
                 mainViewModel = mainWindow.DataContext as MainViewModel;
                 mainWindow.SourceInitialized += MainWindow_SourceInitialized;
@@ -330,7 +329,7 @@ namespace ezCapture
             // The static SystemEvents handler is removed and recording stopped before the hook
             // host shuts down.
             SystemEvents.PowerModeChanged -= OnPowerModeChanged;
-            HotKeyService.Instance.UnIniHotKeyServicet();
+            HotKeyService.Instance.UnInitHotKeyService();
             CaptureService.Instance.StopVideoProcess();
             HookHost.Shutdown();
             base.OnExit(e);
@@ -346,7 +345,7 @@ namespace ezCapture
         /// </summary>
         private void OpenSettingWindow()
         {
-            if (this.settingWindow2 is null)
+            if (this.settingWindow is null)
             {
                 var w = CoreViewManager.Instance.Show<CoreSettingWindow>(new SettingViewModel());
                 w.Title = Fenravik.Core.Wpf.Services.CoreLanguageManager.Instance.GetLocalizedString("SettingWindow_Title");
@@ -362,7 +361,7 @@ namespace ezCapture
                     PropertyChangedEventManager.RemoveHandler(CoreLanguageManager.Instance, titleHandler, "LocalizedChanged");
                     // Clearing the field lets the next call create a fresh window; the stored
                     // setting is then reapplied.
-                    this.settingWindow2 = null;
+                    this.settingWindow = null;
                     SettingMng.Instance.ApplySetting(SettingMng.GetSetting());
                 };
                 w.PreviewKeyDown += (s, e) =>
@@ -377,18 +376,18 @@ namespace ezCapture
                         }
                     }
                 };
-                this.settingWindow2 = w as CoreSettingWindow;
+                this.settingWindow = w as CoreSettingWindow;
             }
-            this.settingWindow2.Show();
-            this.settingWindow2.Activate();
+            this.settingWindow.Show();
+            this.settingWindow.Activate();
         }
         public void CloseSettingWindow()
         {
-            if (settingWindow2 is null)
+            if (settingWindow is null)
             {
                 return;
             }
-            settingWindow2.Close();
+            settingWindow.Close();
         }
         public void AppWindowsHide()
         {
@@ -396,9 +395,9 @@ namespace ezCapture
             {
                 mainWindow.Hide();
             }
-            if (settingWindow2 is not null)
+            if (settingWindow is not null)
             {
-                settingWindow2.Hide();
+                settingWindow.Hide();
             }
         }
         public void AppWindowsShow()
@@ -406,9 +405,9 @@ namespace ezCapture
             // Once exit has started, nothing is shown again.
             if (isExit == true) return;
             OpenMainWindow(false);
-            if (settingWindow2 is not null)
+            if (settingWindow is not null)
             {
-                settingWindow2.Show();
+                settingWindow.Show();
             }
         }
         #endregion
@@ -534,7 +533,7 @@ namespace ezCapture
                 case EnumWindow.MainWindow:
                     return this.mainWindow;
                 case EnumWindow.SettingWindow:
-                    return this.settingWindow2;
+                    return this.settingWindow;
                 case EnumWindow.CurrentWindow:
                     // The active window, or null when none of this application's windows has
                     // focus.

@@ -197,9 +197,9 @@ namespace ezCapture.Service
             {
                 var border = setting.BoundaryThickness;
                 // Other capture types get a border only when the boundary setting is on. The
-                // configured corner radius is rounded to an int and passed to GetRadius together
-                // with the image size and the thickness.
-                var r = UtilMng.Instance.GetRadius(capture.CaptureSource.PixelWidth, capture.CaptureSource.PixelHeight, border, (int)Math.Round((double)setting.BoundaryCornerRadius));
+                // configured corner radius is passed to GetRadius together with the image size and
+                // the thickness.
+                var r = UtilMng.Instance.GetRadius(capture.CaptureSource.PixelWidth, capture.CaptureSource.PixelHeight, border, setting.BoundaryCornerRadius);
                 img = _borderService.AddRoundedBorderToImage(capture.CaptureSource, border, r, setting.BoundaryColor);
             }
 

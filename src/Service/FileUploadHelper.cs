@@ -55,7 +55,7 @@ public class FileUploadHelper
         var requestModel = new RequestFileUploadModel(
             new RequestFileUploadContextModel(sender), fileList);
 
-        var response = (ResponseCommonModel<ResponseFileUploadModel>?)null;
+        ResponseCommonModel<ResponseFileUploadModel>? response = null;
 
         try
         {
@@ -75,11 +75,7 @@ public class FileUploadHelper
             return null;
 
         // Only one file is requested, so only the first URL is used.
-        var presignedUrl = response.Data.Presigned_urls.FirstOrDefault();
-        if (presignedUrl == null)
-            return null;
-
-        return presignedUrl;
+        return response.Data.Presigned_urls.FirstOrDefault();
     }
 
     private static async Task<bool> UploadImageToCdnAsync(string storageUrl, MemoryStream memoryStream)

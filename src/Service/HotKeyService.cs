@@ -31,15 +31,15 @@ public class HotKeyService
     /// </summary>
     private static readonly Dictionary<string, int> _hotkeyIdMap = new()
     {
-        { nameof(SettingModel.HotkeyCaptureFullScreen), 200031 },
-        { nameof(SettingModel.HotkeyCaptureWindow), 200032 },
-        { nameof(SettingModel.HotkeyCaptureUnitArea), 200033 },
-        { nameof(SettingModel.HotkeyCaptureCustomSize), 200034 },
-        { nameof(SettingModel.HotkeyCaptureSpecifiedSize), 200035 },
-        { nameof(SettingModel.HotkeyCaptureScroll), 200036 },
-        { nameof(SettingModel.HotkeyCaptureVideo), 200037 },
-        { nameof(SettingModel.HotkeyCaptureCircle), 200038 },
-        { nameof(SettingModel.HotkeyCaptureRound), 200039 },
+        { nameof(SettingModel.HotkeyCaptureFullScreen), Global.HotKeyCaptureIdFullScreen },
+        { nameof(SettingModel.HotkeyCaptureWindow), Global.HotKeyCaptureIdWindow },
+        { nameof(SettingModel.HotkeyCaptureUnitArea), Global.HotKeyCaptureIdUnitArea },
+        { nameof(SettingModel.HotkeyCaptureCustomSize), Global.HotKeyCaptureIdCustomSize },
+        { nameof(SettingModel.HotkeyCaptureSpecifiedSize), Global.HotKeyCaptureIdSizeSpecified },
+        { nameof(SettingModel.HotkeyCaptureScroll), Global.HotKeyCaptureIdScroll },
+        { nameof(SettingModel.HotkeyCaptureVideo), Global.HotKeyCaptureIdVideo },
+        { nameof(SettingModel.HotkeyCaptureCircle), Global.HotKeyCaptureIdDrag_Circle },
+        { nameof(SettingModel.HotkeyCaptureRound), Global.HotKeyCaptureIdDrag_Round },
     };
 
     /// <summary>
@@ -48,15 +48,15 @@ public class HotKeyService
     /// </summary>
     private static readonly Dictionary<int, EnumCaptureType> _hotkeyActionMap = new()
     {
-        { 200031, EnumCaptureType.FullScreen },
-        { 200032, EnumCaptureType.Window },
-        { 200033, EnumCaptureType.UnitArea },
-        { 200034, EnumCaptureType.Drag_Rect },
-        { 200035, EnumCaptureType.SizeSpecified },
-        { 200036, EnumCaptureType.Scroll },
-        { 200037, EnumCaptureType.Video },
-        { 200038, EnumCaptureType.Drag_Circle },
-        { 200039, EnumCaptureType.Drag_Round }
+        { Global.HotKeyCaptureIdFullScreen, EnumCaptureType.FullScreen },
+        { Global.HotKeyCaptureIdWindow, EnumCaptureType.Window },
+        { Global.HotKeyCaptureIdUnitArea, EnumCaptureType.UnitArea },
+        { Global.HotKeyCaptureIdCustomSize, EnumCaptureType.Drag_Rect },
+        { Global.HotKeyCaptureIdSizeSpecified, EnumCaptureType.SizeSpecified },
+        { Global.HotKeyCaptureIdScroll, EnumCaptureType.Scroll },
+        { Global.HotKeyCaptureIdVideo, EnumCaptureType.Video },
+        { Global.HotKeyCaptureIdDrag_Circle, EnumCaptureType.Drag_Circle },
+        { Global.HotKeyCaptureIdDrag_Round, EnumCaptureType.Drag_Round }
     };
 
     #region 초기화 및 정리
@@ -81,7 +81,7 @@ public class HotKeyService
     /// <summary>
     /// 핫키 서비스 정리 (Hook 제거)
     /// </summary>
-    public void UnIniHotKeyServicet()
+    public void UnInitHotKeyService()
     {
         // Null-conditional so cleanup is a no-op if InitHotKeyService never ran.
         hwndSource?.RemoveHook(HwndHook);
@@ -139,8 +139,7 @@ public class HotKeyService
         uint vk = (uint)KeyInterop.VirtualKeyFromKey(model.KeyCode);
 
         // Returns false when another program already owns the same key combination.
-        bool success = Win32Api.RegisterHotKey(mainWindowHwnd, id, fsModifiers, vk);
-        return success;
+        return Win32Api.RegisterHotKey(mainWindowHwnd, id, fsModifiers, vk);
     }
 
     /// <summary>
@@ -150,9 +149,7 @@ public class HotKeyService
     {
         // Also clears any registration made with a zero window handle under the same ID.
         Win32Api.UnregisterHotKey(0, id); // 혹시 모를 전역 핫키 해제
-        bool success = Win32Api.UnregisterHotKey(mainWindowHwnd, id);
-
-        return success;
+        return Win32Api.UnregisterHotKey(mainWindowHwnd, id);
     }
 
     /// <summary>
@@ -193,7 +190,7 @@ public class HotKeyService
     /// </summary>
     public bool RegisterRecordingHotkey(CoreHotkeyModel model)
     {
-        bool success = RegistrerHotKey(200052, model);
+        bool success = RegistrerHotKey(Global.HotKey_VideoRecordingStartEnd, model);
         // Marks failure only when a key was actually requested; a disabled or empty hotkey is not
         // a failure.
         model.IsRegFailed = model.UseHotkey && model.KeyCode != Key.None && !success;
@@ -205,7 +202,7 @@ public class HotKeyService
     /// </summary>
     public void UnregisterRecordingHotkey()
     {
-        UnRegisterHotKey(200052);
+        UnRegisterHotKey(Global.HotKey_VideoRecordingStartEnd);
     }
 
     /// <summary>
@@ -215,11 +212,11 @@ public class HotKeyService
     {
         // Registers only to test availability, then releases it on success so the test leaves
         // nothing bound.
-        bool success = RegistrerHotKey(200052, model);
+        bool success = RegistrerHotKey(Global.HotKey_VideoRecordingStartEnd, model);
         model.IsRegFailed = model.UseHotkey && model.KeyCode != Key.None && !success;
         if (success)
         {
-            UnRegisterHotKey(200052);
+            UnRegisterHotKey(Global.HotKey_VideoRecordingStartEnd);
         }
     }
 
@@ -245,7 +242,7 @@ public class HotKeyService
     /// </summary>
     private void RegisterPrintScreenHotkey(bool usePrintScreen, EnumCaptureType captureType)
     {
-        UnRegisterHotKey(200051);
+        UnRegisterHotKey(Global.HotKey_PrintScreenKeyCaprue);
         _printScreenCaptureType = captureType;
 
         if (usePrintScreen)
@@ -253,7 +250,7 @@ public class HotKeyService
             uint vk = (uint)KeyInterop.VirtualKeyFromKey(Key.PrintScreen);
             // No modifiers, so the bare Print Screen key triggers capture; the result is not
             // checked.
-            Win32Api.RegisterHotKey(mainWindowHwnd, 200051, 0, vk);
+            Win32Api.RegisterHotKey(mainWindowHwnd, Global.HotKey_PrintScreenKeyCaprue, 0, vk);
         }
     }
 
@@ -263,9 +260,7 @@ public class HotKeyService
 
     private nint HwndHook(nint hwnd, int msg, nint wParam, nint lParam, ref bool handled)
     {
-        const int WM_HOTKEY = 0x0312;
-
-        if (msg == WM_HOTKEY)
+        if (msg == Global.WM_HOTKEY)
         {
             // For WM_HOTKEY, wParam carries the ID given to RegisterHotKey.
             int id = wParam.ToInt32();
@@ -274,12 +269,12 @@ public class HotKeyService
             {
                 CaptureService.Instance.ExecuteCapture(captureType, Fenravik.Core.Enums.TriggerSourceEnum.Hotkey);
             }
-            else if (id == 200051)
+            else if (id == Global.HotKey_PrintScreenKeyCaprue)
             {
                 // Uses the mode stored at registration time rather than reading the setting again.
                 CaptureService.Instance.ExecuteCapture(_printScreenCaptureType, Fenravik.Core.Enums.TriggerSourceEnum.Hotkey);
             }
-            else if (id == 200052 && CaptureService.Instance.VideoViewModel != null)
+            else if (id == Global.HotKey_VideoRecordingStartEnd && CaptureService.Instance.VideoViewModel != null)
             {
                 // The recording hotkey toggles state; it is ignored while no video view model
                 // exists.

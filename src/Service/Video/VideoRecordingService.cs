@@ -35,15 +35,15 @@ namespace ezCapture.Service.Video
             var arg = $"-hide_banner -f dshow -list_devices true -i dummy";
             var regex = new System.Text.RegularExpressions.Regex(@"\[[^\]]+@[^\]]+\] +""([^""]+)""", System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.CultureInvariant);
 
-            var d = await Task.Run(() =>
+            var listResult = await Task.Run(() =>
              {
                  return pm.RunSync(fileName, arg, 10000);
              });
-            if (d.Status == ProcessStartResult.FileNotFound || d.Status == ProcessStartResult.StartFailed)
+            if (listResult.Status == ProcessStartResult.FileNotFound || listResult.Status == ProcessStartResult.StartFailed)
             {
                 return null;
             }
-            using (var reader = new StringReader(d.StandardOutput + d.StandardError))
+            using (var reader = new StringReader(listResult.StandardOutput + listResult.StandardError))
             {
                 string line;
                 while ((line = reader.ReadLine()) != null)
