@@ -327,9 +327,7 @@ namespace ezCapture.ViewModel
         {
             // Input is in window units; the result is truncated to whole screen pixels.
             var point = GetWindow.PointToScreen(new Point(x, y));
-            var result = new System.Drawing.Point((int)point.X, (int)point.Y);
-
-            return result;
+            return new System.Drawing.Point((int)point.X, (int)point.Y);
         }
     }
 }

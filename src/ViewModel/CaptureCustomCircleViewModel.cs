@@ -102,26 +102,26 @@ namespace ezCapture.ViewModel
             } 
         }
 
-        private void ChangeExpantionPosition(Point screenPoint)
+        private void ChangeExpantionPosition(Point windowPoint)
         {
             try
             {
-                System.Drawing.Point stratPoint = new System.Drawing.Point((int)screenPoint.X, (int)screenPoint.Y);
+                System.Drawing.Point cursorPoint = new System.Drawing.Point((int)windowPoint.X, (int)windowPoint.Y);
 
                 if (ShowExpantion)
                 {
-                    int width = 150;
-                    int height = 40;
-                    int session = 20;
+                    int magnifierSize = Global.CaptureControlSizeExpantionWidthHeight;
+                    int cursorWidth = Global.CaptureControlLocationExpantionX;
+                    int cursorHeight = Global.CaptureControlLocationExpantionY;
 
                     // Checks whether the magnifier would fit to the right of and below the cursor;
                     // if not, it is placed on the opposite side. The offsets combine the 150 and
                     // 40 sizes with a 20 gap.
-                    var isContainDownX = UtilMng.Instance.IsContainScreenPoint(this.GetScreenPoint(stratPoint.X + height + width + 5, stratPoint.Y));
-                    var isContainDownY = UtilMng.Instance.IsContainScreenPoint(this.GetScreenPoint(stratPoint.X, (int)(stratPoint.Y + session + width + 5 + (double)height)));
+                    var isContainDownX = UtilMng.Instance.IsContainScreenPoint(this.GetScreenPoint(cursorPoint.X + cursorWidth + magnifierSize + 5, cursorPoint.Y));
+                    var isContainDownY = UtilMng.Instance.IsContainScreenPoint(this.GetScreenPoint(cursorPoint.X, (int)(cursorPoint.Y + cursorHeight + magnifierSize + 5 + (double)cursorWidth)));
 
-                    ExpantionPositionX = isContainDownX ? stratPoint.X + height : stratPoint.X - (height + width);
-                    ExpantionPositionY = isContainDownY ? stratPoint.Y + session : stratPoint.Y - (session + width + (height));
+                    ExpantionPositionX = isContainDownX ? cursorPoint.X + cursorWidth : cursorPoint.X - (cursorWidth + magnifierSize);
+                    ExpantionPositionY = isContainDownY ? cursorPoint.Y + cursorHeight : cursorPoint.Y - (cursorHeight + magnifierSize + (cursorWidth));
                 }
             }
             catch (InvalidOperationException e)
@@ -348,8 +348,7 @@ namespace ezCapture.ViewModel
                 CaptureProperty.MouseEffectPoint = new System.Drawing.Point((int)Math.Round(cursorPos.X), (int)Math.Round(cursorPos.Y));
                 OriginEndPoint = new System.Drawing.Point(x, y);
 
-                var endPosition = new Point(cursorPos.X, cursorPos.Y);
-                ChangeExpantionPosition(endPosition);
+                ChangeExpantionPosition(new Point(cursorPos.X, cursorPos.Y));
 
                 drawingEndPoint = new Point(cursorPos.X, cursorPos.Y);
 
@@ -365,9 +364,9 @@ namespace ezCapture.ViewModel
                 UpdateDrawingArea();
                 UpdateMagnifierCenter();
             }
-            catch (InvalidOperationException assert)
+            catch (InvalidOperationException e)
             {
-                Debug.Assert(false, assert.Message);
+                Debug.Assert(false, e.Message);
             }
         }
 
@@ -386,8 +385,8 @@ namespace ezCapture.ViewModel
                 originStartPoint = new System.Drawing.Point(x, y);
                 originEndPoint = originStartPoint;
 
-                var screenPos = GetWindow.PointFromScreen(new Point(x, y));
-                drawingStartPoint = new Point(screenPos.X, screenPos.Y);
+                var cursorPos = GetWindow.PointFromScreen(new Point(x, y));
+                drawingStartPoint = new Point(cursorPos.X, cursorPos.Y);
                 drawingEndPoint = drawingStartPoint;
 
                 _isMouseDown = true;
@@ -503,8 +502,8 @@ namespace ezCapture.ViewModel
                 ShowDiameterLine = false;
                 // True when the end point is to the right of or level with the start. The area
                 // then grows from the start point; otherwise it grows back from it.
-                bool isEndPointLeft = drawingEndPoint.X >= drawingStartPoint.X;
-                bool isEndPointUp = drawingEndPoint.Y >= drawingStartPoint.Y;
+                bool isEndPointRight = drawingEndPoint.X >= drawingStartPoint.X;
+                bool isEndPointDown = drawingEndPoint.Y >= drawingStartPoint.Y;
                 double defaultWidth = Math.Abs(drawingEndPoint.X - drawingStartPoint.X);
                 double defaultHeight = Math.Abs(drawingEndPoint.Y - drawingStartPoint.Y);
 
@@ -512,8 +511,8 @@ namespace ezCapture.ViewModel
                 height = Math.Max(defaultHeight, captureSize);
                 // Extending from the start by the clamped width keeps the start as a fixed corner
                 // even when the minimum size is larger than the drag.
-                left = isEndPointLeft ? drawingStartPoint.X : drawingStartPoint.X - width;
-                top = isEndPointUp ? drawingStartPoint.Y : drawingStartPoint.Y - height;
+                left = isEndPointRight ? drawingStartPoint.X : drawingStartPoint.X - width;
+                top = isEndPointDown ? drawingStartPoint.Y : drawingStartPoint.Y - height;
             }
 
             System.Windows.Point startPoint, endPoint;

@@ -71,14 +71,14 @@ namespace ezCapture.ViewModel
         /// Places the magnifier beside the cursor, flipping it to the left or above when the
         /// 155-pixel box plus cursor offset would fall off every screen.
         /// </summary>
-        private void ChangeExpantionPosition(Point screenPoint)
+        private void ChangeExpantionPosition(Point windowPoint)
         {
             try 
             {
-                int magnifierSize = 150;
-                int cursorWidth = 40; 
-                int cursorHeight = 20;
-                System.Drawing.Point cursorPoint = new System.Drawing.Point((int)screenPoint.X, (int)screenPoint.Y);
+                int magnifierSize = Global.CaptureControlSizeExpantionWidthHeight;
+                int cursorWidth = Global.CaptureControlLocationExpantionX; 
+                int cursorHeight = Global.CaptureControlLocationExpantionY;
+                System.Drawing.Point cursorPoint = new System.Drawing.Point((int)windowPoint.X, (int)windowPoint.Y);
 
                 if (ShowExpantion)
                 {
@@ -289,8 +289,7 @@ namespace ezCapture.ViewModel
                 CaptureProperty.MouseEffectPoint = new System.Drawing.Point((int)Math.Round(position.X), (int)Math.Round(position.Y));
                 OriginEndPoint = new System.Drawing.Point(x, y);
 
-                Point p = new Point(position.X, position.Y);
-                ChangeExpantionPosition(p);
+                ChangeExpantionPosition(new Point(position.X, position.Y));
 
                 drawingEndPoint = new Point(position.X, position.Y);
 
@@ -331,8 +330,7 @@ namespace ezCapture.ViewModel
 
                 _isMouseDown = true;
 
-                Point p = new Point(position.X, position.Y);
-                ChangeExpantionPosition(p);
+                ChangeExpantionPosition(new Point(position.X, position.Y));
                 UpdateMagnifierCenter();
             }
             catch (InvalidOperationException)

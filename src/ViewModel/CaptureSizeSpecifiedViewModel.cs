@@ -73,13 +73,13 @@ namespace ezCapture.ViewModel
         {
             get { return CaptureProperty.CaptureAreaWidth; }
             // 선택 영역 최소값 체크
-            set { double widthValue = Math.Max(value, MinSizeDIP); CaptureProperty.CaptureAreaWidth = widthValue; OnPropertyChanged(); SetCaptureAreaToCapture(); }
+            set { CaptureProperty.CaptureAreaWidth = Math.Max(value, MinSizeDIP); OnPropertyChanged(); SetCaptureAreaToCapture(); }
         }
 
         public double CaptureAreaHeight
         {
             get { return CaptureProperty.CaptureAreaHeight; }
-            set { double heightValue = Math.Max(value, MinSizeDIP); CaptureProperty.CaptureAreaHeight = heightValue; OnPropertyChanged(); SetCaptureAreaToCapture(); }
+            set { CaptureProperty.CaptureAreaHeight = Math.Max(value, MinSizeDIP); OnPropertyChanged(); SetCaptureAreaToCapture(); }
         }
 
         private bool isFirst = true;        
@@ -178,7 +178,7 @@ namespace ezCapture.ViewModel
                 return;
             // If the pixel bounds are not within the monitors, the area moves to a default
             // position; setting left and top recomputes those bounds.
-            if (UtilMng.Instance.CheckOustsideMonitor((int)CaptureProperty.CaptureLeft, (int)CaptureProperty.CaptureTop, (int)CaptureProperty.CaptureWidth, (int)CaptureProperty.CaptureHeight, Monitors) == false)
+            if (UtilMng.Instance.CheckOustsideMonitor(CaptureProperty.CaptureLeft, CaptureProperty.CaptureTop, CaptureProperty.CaptureWidth, CaptureProperty.CaptureHeight, Monitors) == false)
             {
                 Point pt = GetDefaultCapturePosition(100);
                 CaptureAreaLeft = pt.X;

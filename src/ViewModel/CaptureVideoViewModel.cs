@@ -526,7 +526,7 @@ namespace ezCapture.ViewModel
 
             try
             {
-                captureWindowPoint2 = GetWindow.PointToScreen(new Point((double)CaptureAreaLeft + CaptureAreaWidth, (double)CaptureAreaTop + CaptureAreaHeight));
+                captureWindowPoint2 = GetWindow.PointToScreen(new Point(CaptureAreaLeft + CaptureAreaWidth, CaptureAreaTop + CaptureAreaHeight));
             }
             catch (InvalidOperationException)
             {
@@ -538,25 +538,25 @@ namespace ezCapture.ViewModel
 
             // The pixel size comes from two converted corners, so it reflects the DPI scale. For
             // example, a width of 200.5 at 150% can give 301 pixels.
-            var tempWidth = (int)Math.Round(captureWindowPoint2.X - captureWindowPoint.X);
-            var tempHeight = (int)Math.Round(captureWindowPoint2.Y - captureWindowPoint.Y);
+            var pixelWidth = (int)Math.Round(captureWindowPoint2.X - captureWindowPoint.X);
+            var pixelHeight = (int)Math.Round(captureWindowPoint2.Y - captureWindowPoint.Y);
 
             //FFmpeg 을 이용한 동영상 촬영은 가로, 세로 픽셀 수가 홀수일 경우 동영상을 촬영할 수 없는 현상이 발생한다.
             //이를 방지하기 위해 아래와 같이 홀수일 경우 +1을 해준다.
-            if (tempWidth % 2 == 1)
+            if (pixelWidth % 2 == 1)
             {
                 CaptureAreaWidth = CaptureAreaWidth + 1;
             }
-            else if (tempHeight % 2 == 1)
+            else if (pixelHeight % 2 == 1)
             {
                 CaptureAreaHeight = CaptureAreaHeight + 1;
             }
             else
             {
-                CaptureService.Instance.VideoOption.Width = tempWidth;
-                CaptureService.Instance.VideoOption.Height = tempHeight;
-                CaptureProperty.CaptureWidth = tempWidth;
-                CaptureProperty.CaptureHeight = tempHeight;
+                CaptureService.Instance.VideoOption.Width = pixelWidth;
+                CaptureService.Instance.VideoOption.Height = pixelHeight;
+                CaptureProperty.CaptureWidth = pixelWidth;
+                CaptureProperty.CaptureHeight = pixelHeight;
             }
         }
 
@@ -565,12 +565,12 @@ namespace ezCapture.ViewModel
         /// </summary>
         void CheckOustsideMonitor()
         {
-            bool isOut = UtilMng.Instance.CheckOustsideMonitor(CaptureProperty.CaptureLeft, CaptureProperty.CaptureTop,
+            bool isOnMonitor = UtilMng.Instance.CheckOustsideMonitor(CaptureProperty.CaptureLeft, CaptureProperty.CaptureTop,
                 CaptureProperty.CaptureWidth, CaptureProperty.CaptureHeight, Monitors);
 
             // The area is moved to the default position 100 only when the utility returns false
             // and monitor information is available.
-            if (isOut)
+            if (isOnMonitor)
                 return;
 
             if (Monitors == null || primaryMonitor == null)
@@ -784,14 +784,14 @@ namespace ezCapture.ViewModel
                 // Worked example: the time field "00:00:07.26" becomes "00:00:07" and then
                 // "00:07". The hour part is kept only once it is nonzero.
                 TimeSpan dt = TimeSpan.Parse(time);
-                string str = dt.ToString(@"hh\:mm\:ss");
+                string timeText = dt.ToString(@"hh\:mm\:ss");
 
-                if (str.StartsWith("00:"))
+                if (timeText.StartsWith("00:"))
                 {
-                    str = str.Substring(3);
+                    timeText = timeText.Substring(3);
                 }
 
-                RecordingTime = str;
+                RecordingTime = timeText;
             }
         }
 
