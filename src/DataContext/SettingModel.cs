@@ -21,14 +21,14 @@ namespace ezCapture.DataContext
         /// </summary>
         internal static readonly ImmutableArray<int> DefaultListShowingMenu =
             ImmutableArray.Create(
-                4,
-                4001,
-                1,
-                2,
-                3,
-                5,
-                6,
-                7
+                (int)EnumUiMenuCaptureType.CustomSize,
+                (int)EnumUiMenuCaptureType.ShapeCapture,
+                (int)EnumUiMenuCaptureType.FullScreen,
+                (int)EnumUiMenuCaptureType.Window,
+                (int)EnumUiMenuCaptureType.UnitArea,
+                (int)EnumUiMenuCaptureType.SizeSpecified,
+                (int)EnumUiMenuCaptureType.Scroll,
+                (int)EnumUiMenuCaptureType.Video
                 );
         #endregion
 

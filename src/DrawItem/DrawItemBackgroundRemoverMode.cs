@@ -1,3 +1,4 @@
+using ezCapture.Common;
 using ezCapture.DataContext;
 using ezCapture.ViewModel;
 using System;
@@ -57,19 +58,19 @@ namespace ezCapture.DrawItem
                     // A click within 10 units of the start on both axes closes the shape. For
                     // example, with the start at (100,100), a click at (107,95) closes it. The
                     // start point is then passed again so the outline ends where it began.
-                    if (Math.Abs(drawItem.StartPoint.X - p.X) < 10 && Math.Abs(drawItem.StartPoint.Y - p.Y) < 10)
+                    if (Math.Abs(drawItem.StartPoint.X - p.X) < Global.DrawingShapeEndRangePixel && Math.Abs(drawItem.StartPoint.Y - p.Y) < Global.DrawingShapeEndRangePixel)
                     {
                         drawItem.Drawing(drawItem.StartPoint);
                         Mouse.Capture(null);
 
-                        var LineItem = new DrewItem()
+                        var drew = new DrewItem()
                         {
                             Item = drawItem.DrawEnd(),
                             Mode = editMode,
                         };
 
                         System.Threading.Thread.Sleep(1000);
-                        HandleDrewingItem?.Invoke(sender, LineItem);
+                        HandleDrewingItem?.Invoke(sender, drew);
 
                         // Clearing isDrawing lets the next left click start a new shape.
                         isDrawing = false;

@@ -83,13 +83,13 @@ namespace ezCapture.DrawItem
                         (drawItem.MouseButton == MouseButton.Right && Mouse.RightButton == MouseButtonState.Released))
                 {
                     Mouse.Capture(null);
-                    var LineItem = new DrewItem()
+                    var drew = new DrewItem()
                     {
                         Item = drawItem.DrawEnd(),
                         Mode = editMode,
                     };
 
-                    HandleDrewingItem?.Invoke(sender, LineItem);
+                    HandleDrewingItem?.Invoke(sender, drew);
                     // Clearing isDrawing lets the next press begin a new trace.
                     isDrawing = false;
                     this.drawItem?.DrawCancel();

@@ -256,7 +256,7 @@ namespace ezCapture.DrawItem
             PathGeometry circleRegion = shape.RenderedGeometry.GetWidenedPathGeometry(new Pen(shape.Stroke, shape.StrokeThickness));
 
 
-            Geometry eraserGeometry1 = eraser.RenderedGeometry.Clone();
+            Geometry eraserGeometry = eraser.RenderedGeometry.Clone();
             // Rendered geometries are in each element's own coordinates. Translating by
             // Canvas.Left and Canvas.Top puts both in canvas coordinates before they are
             // intersected.
@@ -270,12 +270,12 @@ namespace ezCapture.DrawItem
             {
                 Matrix transform = eraser.RenderTransform.Value;
                 transform.Translate(Canvas.GetLeft(eraser), Canvas.GetTop(eraser));
-                eraserGeometry1.Transform = new MatrixTransform(transform);
+                eraserGeometry.Transform = new MatrixTransform(transform);
             }
             // An empty intersection means the two do not touch.
-            PathGeometry intersectionPath1 = Geometry.Combine(circleRegion, eraserGeometry1, GeometryCombineMode.Intersect, null);
-            bool result = !intersectionPath1.IsEmpty();
-            var path = DebugEraser(intersectionPath1);
+            PathGeometry intersectionPath = Geometry.Combine(circleRegion, eraserGeometry, GeometryCombineMode.Intersect, null);
+            bool result = !intersectionPath.IsEmpty();
+            var path = DebugEraser(intersectionPath);
 
             if (path != null)
                 this.canvas.Children.Add(path);
@@ -296,7 +296,7 @@ namespace ezCapture.DrawItem
 
             if (eraser.mousePosition == null) return false;
 
-            int radius = 1;
+            int Correction_Error = 1;
 
             PathGeometry circleRegion = shape.RenderedGeometry.GetWidenedPathGeometry(new Pen(shape.Stroke, shape.StrokeThickness));
             EllipseGeometry eraserGeometry = new EllipseGeometry(new Point(0, 0), eraser._radius, eraser._radius);
@@ -312,13 +312,13 @@ namespace ezCapture.DrawItem
             if (eraser.RenderTransform != null)
             {
                 Matrix transform = eraser.RenderTransform.Value;
-                transform.Translate(eraser.mousePosition.Value.X - radius, eraser.mousePosition.Value.Y - radius);
+                transform.Translate(eraser.mousePosition.Value.X - Correction_Error, eraser.mousePosition.Value.Y - Correction_Error);
                 eraserGeometry.Transform = new MatrixTransform(transform);
             }
 
-            PathGeometry intersectionPath1 = Geometry.Combine(circleRegion, eraserGeometry, GeometryCombineMode.Intersect, null);
-            bool result = !intersectionPath1.IsEmpty();
-            var path = DebugEraser(intersectionPath1);
+            PathGeometry intersectionPath = Geometry.Combine(circleRegion, eraserGeometry, GeometryCombineMode.Intersect, null);
+            bool result = !intersectionPath.IsEmpty();
+            var path = DebugEraser(intersectionPath);
 
             if (path != null)
                 this.canvas.Children.Add(path);

@@ -37,8 +37,7 @@ namespace ezCapture.DrawItem
         public void DIMouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             Canvas canvas = sender as Canvas;
-            DrawItemMosaic item = new DrawItemMosaic(e.GetPosition(canvas), canvas, vm);
-            drawItem = item;
+            drawItem = new DrawItemMosaic(e.GetPosition(canvas), canvas, vm);
 
             // Capture keeps move and up events coming to the canvas after the pointer leaves it.
             System.Windows.Input.Mouse.Capture(canvas);
@@ -66,12 +65,12 @@ namespace ezCapture.DrawItem
             // repeated mouse up raises nothing.
             if (System.Windows.Input.Mouse.LeftButton == System.Windows.Input.MouseButtonState.Released && isDrawing == true)
             {
-                DrewItem d = new DrewItem()
+                DrewItem drew = new DrewItem()
                 {
                     Item = drawItem.DrawEnd(),
                     Mode = editMode,
                 };
-                HandleDrewingItem?.Invoke(sender, d);
+                HandleDrewingItem?.Invoke(sender, drew);
             }
             isDrawing = false;
         }

@@ -68,12 +68,12 @@ namespace ezCapture.DrawItem
             // A second mouse up raises nothing, since isDrawing is reset below.
             if (System.Windows.Input.Mouse.LeftButton == System.Windows.Input.MouseButtonState.Released && isDrawing == true)
             {
-                DrewItem d = new DrewItem()
+                DrewItem drew = new DrewItem()
                 {
                     Item = drawItem.DrawEnd(),
                     Mode = editMode,
                 };
-                HandleDrewingItem?.Invoke(sender, d);
+                HandleDrewingItem?.Invoke(sender, drew);
             }
             isDrawing = false;
         }

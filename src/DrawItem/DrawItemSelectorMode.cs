@@ -4,7 +4,6 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Input;
 
 namespace ezCapture.DrawItem
 {
@@ -32,7 +31,6 @@ namespace ezCapture.DrawItem
 
         public void DIMouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            MouseButton mouseButton = e.ChangedButton;
         }
 
         public void DIMouseMove(object sender, System.Windows.Input.MouseEventArgs e)
@@ -50,11 +48,10 @@ namespace ezCapture.DrawItem
         /// </summary>
         private FrameworkElement GetShape(Canvas canvas)
         {
-            var adroners = canvas.Children.OfType<FrameworkElement>().Where(s =>
+            return canvas.Children.OfType<FrameworkElement>().Where(s =>
             {
                 return (s.Visibility == Visibility.Visible && s.IsMouseOver);
             }).DefaultIfEmpty(null).First();
-            return adroners;
         }
     }
 }

@@ -188,14 +188,12 @@ namespace ezCapture.DrawItem
 
         public override UndoRedoActionContext MakeUndoRedoContext(UndoRedoReason type)
         {
-            UndoRedoActionContext undoRedoItem = new UndoRedoActionContext()
+            return new UndoRedoActionContext()
             {
                 ContentType = UndoRedoContentType.Pen,
                 Reson = type,
                 DrewItem = this,
             };
-
-            return undoRedoItem;
         }
 
         /// <summary>

@@ -30,8 +30,7 @@ namespace ezCapture.DrawItem
             pen = new Pen(new SolidColorBrush((Color)ColorConverter.ConvertFromString("#86061c")), 1.0); // 빨간 색으로 표시     
             drawingContext.DrawEllipse(null, pen, mousePosition.Value, _radius, _radius);
             // Clipping to the element's size keeps the ring from drawing past its edges.
-            Geometry rectGeometry = new RectangleGeometry(new Rect(0, 0, this.RenderSize.Width, this.RenderSize.Height));
-            this.Clip = rectGeometry;
+            this.Clip = new RectangleGeometry(new Rect(0, 0, this.RenderSize.Width, this.RenderSize.Height));
             return;
         }
 
