@@ -268,8 +268,6 @@ namespace ezCapture.View
         }
         private void GetMonitorData()
         {
-            var vm = DataContext;
-
             var monitorList = new ObservableCollection<VideoSizeContext>();
             size_MonitorMenuItem.ItemsSource = monitorList;
 
@@ -323,7 +321,7 @@ namespace ezCapture.View
             if (mi == null) return;
 
             EnumRecordingFormat selectedItem;
-            object tag = ((FrameworkElement)mi).Tag;
+            object tag = mi.Tag;
             if (tag is EnumRecordingFormat)
                 selectedItem = (EnumRecordingFormat)tag;
             else return;
@@ -353,7 +351,7 @@ namespace ezCapture.View
             if (mi == null) return;
 
             EnumMp4Quality selectedItem;
-            object tag = ((FrameworkElement)mi).Tag;
+            object tag = mi.Tag;
             if (tag is EnumMp4Quality)
                 selectedItem = (EnumMp4Quality)tag;
             else return;
@@ -368,7 +366,7 @@ namespace ezCapture.View
             if (mi == null) return;
 
             EnumMp4OutputFrame selectedItem;
-            object tag = ((FrameworkElement)mi).Tag;
+            object tag = mi.Tag;
             if (tag is EnumMp4OutputFrame)
                 selectedItem = (EnumMp4OutputFrame)tag;
             else return;
@@ -439,32 +437,31 @@ namespace ezCapture.View
             var sizeContext = mi.DataContext as VideoSizeContext;
             if (sizeContext == null) return;
 
-            var captureWindow = DataContext as CaptureVideoViewModel;
-            var areaHeight = captureWindow.CaptureAreaHeight;
+            var vm = DataContext as CaptureVideoViewModel;
 
             // Only the Monitor case uses this point. Preset and ratio entries leave Left/Top at
             // their defaults.
-            var windowPos = captureWindow.GetWindow.PointFromScreen(new Point(sizeContext.Left, sizeContext.Top));
+            var windowPos = vm.GetWindow.PointFromScreen(new Point(sizeContext.Left, sizeContext.Top));
 
             switch (sizeContext.SizeType)
             {
                 case EnumVideoSizeSettingType.Monitor:
-                    captureWindow.CaptureAreaLeft = windowPos.X;
-                    captureWindow.CaptureAreaTop = windowPos.Y;
+                    vm.CaptureAreaLeft = windowPos.X;
+                    vm.CaptureAreaTop = windowPos.Y;
                     // Monitor bounds are physical pixels and the capture area is in DIP. Example:
                     // 1920 px at DpiFactor 1.5 gives 1280.
-                    captureWindow.CaptureAreaWidth = Math.Round((double)sizeContext.Width / captureWindow.DpiFactor);
-                    captureWindow.CaptureAreaHeight = Math.Round((double)sizeContext.Height / captureWindow.DpiFactor);
+                    vm.CaptureAreaWidth = Math.Round((double)sizeContext.Width / vm.DpiFactor);
+                    vm.CaptureAreaHeight = Math.Round((double)sizeContext.Height / vm.DpiFactor);
                     break;
                 case EnumVideoSizeSettingType.Template:
-                    captureWindow.CaptureAreaWidth = Math.Round((double)sizeContext.Width / captureWindow.DpiFactor);
-                    captureWindow.CaptureAreaHeight = Math.Round((double)sizeContext.Height / captureWindow.DpiFactor);
+                    vm.CaptureAreaWidth = Math.Round((double)sizeContext.Width / vm.DpiFactor);
+                    vm.CaptureAreaHeight = Math.Round((double)sizeContext.Height / vm.DpiFactor);
                     break;
                 case EnumVideoSizeSettingType.Ratio:
                     // The current width is kept and only the height changes. Example: width 800
                     // with 16:9 gives a unit of 50, so the height is 450.
-                    double unit = (double)captureWindow.CaptureAreaWidth / (double)sizeContext.Width;
-                    captureWindow.CaptureAreaHeight = (Math.Round((double)(unit * sizeContext.Height)));
+                    double unit = vm.CaptureAreaWidth / sizeContext.Width;
+                    vm.CaptureAreaHeight = Math.Round(unit * sizeContext.Height);
                     break;
                 case EnumVideoSizeSettingType.DirectlySpecify:
                     var window = new SelectVideoSize_DirectlySpecifyWindow
@@ -475,14 +472,14 @@ namespace ezCapture.View
 
                     // The dialog shows physical pixels. Example: 1280 DIP at DpiFactor 1.25 shows
                     // 1600. The values typed there are divided back to DIP below.
-                    window.tbAreaWidth.Text = ((int)Math.Round(captureWindow.CaptureAreaWidth * captureWindow.DpiFactor)).ToString();
-                    window.tbAreaHeight.Text = ((int)Math.Round(captureWindow.CaptureAreaHeight * captureWindow.DpiFactor)).ToString();
+                    window.tbAreaWidth.Text = ((int)Math.Round(vm.CaptureAreaWidth * vm.DpiFactor)).ToString();
+                    window.tbAreaHeight.Text = ((int)Math.Round(vm.CaptureAreaHeight * vm.DpiFactor)).ToString();
                     if (window.ShowDialog() == true)
                     {
-                        double width = Math.Round(int.Parse(window.tbAreaWidth.Text) / captureWindow.DpiFactor);
-                        double height = Math.Round(int.Parse(window.tbAreaHeight.Text) / captureWindow.DpiFactor);
-                        captureWindow.CaptureAreaWidth = width;
-                        captureWindow.CaptureAreaHeight = height;
+                        double width = Math.Round(int.Parse(window.tbAreaWidth.Text) / vm.DpiFactor);
+                        double height = Math.Round(int.Parse(window.tbAreaHeight.Text) / vm.DpiFactor);
+                        vm.CaptureAreaWidth = width;
+                        vm.CaptureAreaHeight = height;
                     }
                     break;
                 case EnumVideoSizeSettingType.None:
