@@ -221,8 +221,8 @@ namespace ezCapture.Service.Capture
                         captureData.CaptureResultType = EnumCaptureResultType.Error;
                         captureScrollWindow?.Close();
 
-                        var exmsgBoxwIndow = new View.CustomControl.CustomMessageBoxWindow("Error:" + ex.Message + "\n" + ex.StackTrace, View.CustomControl.CustomMessageBoxWindow.MessageBoxMode.Ok);
-                        exmsgBoxwIndow.Show();
+                        var msgBox = new View.CustomControl.CustomMessageBoxWindow("Error:" + ex.Message + "\n" + ex.StackTrace, View.CustomControl.CustomMessageBoxWindow.MessageBoxMode.Ok);
+                        msgBox.Show();
                     }
                 }
                 catch (Exception ex)
@@ -230,8 +230,8 @@ namespace ezCapture.Service.Capture
                     captureData.CaptureResultType = EnumCaptureResultType.Error;
                     captureScrollWindow?.Close();
 
-                    var exmsgBoxwIndow = new View.CustomControl.CustomMessageBoxWindow("Error:" + ex.Message + "\n" + ex.StackTrace, View.CustomControl.CustomMessageBoxWindow.MessageBoxMode.Ok);
-                    exmsgBoxwIndow.Show();
+                    var msgBox = new View.CustomControl.CustomMessageBoxWindow("Error:" + ex.Message + "\n" + ex.StackTrace, View.CustomControl.CustomMessageBoxWindow.MessageBoxMode.Ok);
+                    msgBox.Show();
                 }
                 finally
                 {

@@ -15,14 +15,14 @@ namespace ezCapture.Service.Capture
 
         public void Execute(TriggerSourceEnum source, Action<CaptureResultContext>? onComplete)
         {
-            CaptureSizeSpecifiedWindow CaptureSizeSpecifiedWindow = new CaptureSizeSpecifiedWindow();
+            CaptureSizeSpecifiedWindow captureSizeSpecifiedWindow = new CaptureSizeSpecifiedWindow();
 
-            if (CaptureSizeSpecifiedWindow.DataContext is not CaptureSizeSpecifiedViewModel viewModel)
+            if (captureSizeSpecifiedWindow.DataContext is not CaptureSizeSpecifiedViewModel viewModel)
             {
                 return;
             }
 
-            viewModel.SetWindow(CaptureSizeSpecifiedWindow);
+            viewModel.SetWindow(captureSizeSpecifiedWindow);
 
             CaptureResultContext captureData = new CaptureResultContext()
             {
@@ -31,7 +31,7 @@ namespace ezCapture.Service.Capture
             };
 
 
-            CaptureSizeSpecifiedWindow.Closed += (sender, e) => { };
+            captureSizeSpecifiedWindow.Closed += (sender, e) => { };
             viewModel.CaptureProperty.CaptureType = CaptureType;
 
             // Main windows are shown again only on cancel; on success the completion callback is
@@ -39,14 +39,14 @@ namespace ezCapture.Service.Capture
             viewModel.CancelCapture += (sender, e) => 
             {
                 App.Instance.AppWindowsShow();
-                CaptureSizeSpecifiedWindow.Close();
+                captureSizeSpecifiedWindow.Close();
             };
 
             viewModel.ExecuteCapture += (sender, e) =>
             {
                 try
                 {
-                    CaptureSizeSpecifiedWindow.Hide();
+                    captureSizeSpecifiedWindow.Hide();
                     // The desktop is given time to redraw without the overlay before the grab.
                     Thread.Sleep(100);
 
@@ -62,19 +62,19 @@ namespace ezCapture.Service.Capture
                     captureData.CaptureSource = ScreenCaptureHelper.CaptureToBitmapSource(captureData.Width, captureData.Height, captureData.Left, captureData.Top);
                     captureData.CaptureResultType = captureData.CaptureSource == null ? EnumCaptureResultType.Error : EnumCaptureResultType.Success;
 
-                    CaptureSizeSpecifiedWindow.Close();
+                    captureSizeSpecifiedWindow.Close();
                     
                     onComplete?.Invoke(captureData);
                 }
                 catch
                 {
                     captureData.CaptureResultType = EnumCaptureResultType.Error;
-                    CaptureSizeSpecifiedWindow?.Close();
+                    captureSizeSpecifiedWindow?.Close();
                     onComplete?.Invoke(captureData);
                 }
             };
 
-            bool? result = CaptureSizeSpecifiedWindow.ShowDialog();
+            bool? result = captureSizeSpecifiedWindow.ShowDialog();
 
             // A dialog closed without a capture is marked Canceled; a result already reported by
             // ExecuteCapture is not overwritten.
