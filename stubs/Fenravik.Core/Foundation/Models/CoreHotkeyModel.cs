@@ -64,7 +64,7 @@ public class CoreHotkeyModel : INotifyPropertyChanged
     internal string ToKeyString()
     {
         string key = KeyCode == Key.None ? null
-            : KeyCode >= Key.D0 && KeyCode <= Key.D9 ? ((int)(KeyCode - Key.D0)).ToString()
+            : KeyCode >= Key.D0 && KeyCode <= Key.D9 ? (KeyCode - Key.D0).ToString()
             : KeyCode.ToString();
         return string.Join("+", new[] { IsCtrl ? "Ctrl" : null, IsAlt ? "Alt" : null, IsShift ? "Shift" : null, IsWin ? "Win" : null, key }.Where(part => part != null));
     }
