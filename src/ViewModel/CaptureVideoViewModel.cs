@@ -227,15 +227,15 @@ namespace ezCapture.ViewModel
                 return;
             }
 
-            CanAudioRecord = devices.Contains("virtual-audio-capturer");
+            CanAudioRecord = devices.Contains(Global.BaseAudioDeviceName);
 
             if (CanAudioRecord)
             {
-                CaptureService.Instance.VideoOption.AudioDeviceName = "virtual-audio-capturer";
+                CaptureService.Instance.VideoOption.AudioDeviceName = Global.BaseAudioDeviceName;
             }
 
             // The system-sound device is not a microphone, so it is left out of the mic choices.
-            var mic = devices.Where(d => d != "virtual-audio-capturer").ToList();
+            var mic = devices.Where(d => d != Global.BaseAudioDeviceName).ToList();
             MicDevices = mic;
 
             var option = CaptureService.Instance.VideoOption;
